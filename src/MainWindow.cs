@@ -8,21 +8,22 @@ using System.Text.Json.Serialization;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
 using System.IO.Compression;
-using MessageBox.Avalonia;
+using MsBox.Avalonia;
 using PelmeviaGameLauncher.Properties;
 using System.Runtime.InteropServices;
 using Avalonia.Controls;
 using System.Threading;
 using Microsoft.Win32;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using System.Diagnostics;
 using Avalonia;
 using NP.Avalonia.Visuals.Behaviors;
 using NP.Avalonia.Visuals.ThemingAndL10N;
-using MessageBox.Avalonia.Enums;
-using MessageBox.Avalonia.DTO;
+using MsBox.Avalonia.Enums;
+using MsBox.Avalonia.Dto;
 using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform;
@@ -69,7 +70,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -124,7 +125,7 @@ namespace MacLauncher
                                     MinWidth = 300
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                             }
                             else if ((Passwordregisterinfo.Text).Length < 8 || (Passwordregisterinfo.Text).Length > 32)
                             {
@@ -137,7 +138,7 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                             }
                             else if (Passwordregisterinfo.Text != Passwordagainregisterinfo.Text)
                             {
@@ -150,7 +151,7 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                             }
                             else if (IsValidEmail(Emailregisterinfo.Text) == false)
                             {
@@ -163,7 +164,7 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                             }
                             else
                             {
@@ -292,7 +293,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -330,7 +331,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
                             else if (newmeetingstartclicked == false)
                                 {
@@ -345,7 +346,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
 
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
@@ -363,7 +364,7 @@ namespace MacLauncher
                                             MinWidth = 300
                                         };
 
-                                        MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                     }
 
                                     break;
@@ -422,7 +423,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
 
                             }
@@ -462,7 +463,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
                             else if (Joinmeetinginfo.Text.Length < 73)
                                 {
@@ -474,7 +475,7 @@ namespace MacLauncher
                                         WindowStartupLocation = WindowStartupLocation.CenterScreen,
                                         ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                     };
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                     break;
                                 }
 
@@ -545,7 +546,7 @@ namespace MacLauncher
                                             MinWidth = 300
                                         };
 
-                                        MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                     }
 
                             }   
@@ -619,7 +620,7 @@ namespace MacLauncher
                                         SizeToContent = SizeToContent.WidthAndHeight,
                                         MinWidth = 300
                                     };
-                                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -655,7 +656,7 @@ namespace MacLauncher
                                             SizeToContent = SizeToContent.WidthAndHeight,
                                             MinWidth = 300
                                         };
-                                        MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                                     }
 
                                 }
@@ -694,11 +695,11 @@ namespace MacLauncher
                                     SizeToContent = SizeToContent.WidthAndHeight,
                                     MinWidth = 300
                                 };
-                                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                             }
                             else
                             {
-                                Avalonia.Application.Current.Clipboard.SetTextAsync(meetinglink);
+                                Clipboard.SetTextAsync(meetinglink);
                             }
                         }
                         break;
@@ -1216,7 +1217,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
             }
 
         }
@@ -1432,7 +1433,7 @@ namespace MacLauncher
                     SizeToContent = SizeToContent.WidthAndHeight,
                     MinWidth = 300
                 };
-                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
             }
 
         }
@@ -1485,7 +1486,7 @@ namespace MacLauncher
                         WindowStartupLocation = WindowStartupLocation.CenterScreen,
                         ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                     };
-                    MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
                 }
 
             }
@@ -1556,7 +1557,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
             }
         }
 
@@ -1677,7 +1678,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
             }
         }
 
@@ -1781,7 +1782,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandardWindow(parameterszeroHub).Show();
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
             }
 
         }
