@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -12,10 +14,12 @@ using Avalonia.Threading;
 using MacLauncher;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(RenbeDor.Tests.Launcher))]
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace RenbeDor.Tests
 {
-    // Runs the launcher's own App and MainWindow on the headless platform, in a home folder of its own.
+    // Runs the launcher's own App and MainWindow on the headless platform, in a home folder of its own,
+    // against the stand-ins that stubs/run starts.
     public static class Launcher
     {
         static readonly List<Window> opened = new List<Window>();
@@ -24,6 +28,7 @@ namespace RenbeDor.Tests
         {
             string home = Directory.CreateTempSubdirectory("launcher-home").FullName;
             Directory.CreateDirectory(Path.Combine(home, ".config"));
+            Directory.CreateDirectory(Path.Combine(home, ".local", "share"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
@@ -43,6 +48,23 @@ namespace RenbeDor.Tests
             return window;
         }
 
+        public static MainWindow LogIn(string email, string password, bool remember = false, params string[] args)
+        {
+            var window = Start(args);
+            window.Usernamelogininfo.Text = email;
+            window.Passwordlogininfo.Text = password;
+            window.RememberCheck.IsChecked = remember;
+            Click(window.Loginbutton);
+            return window;
+        }
+
+        public static void CreateMeeting(MainWindow window, string title)
+        {
+            Click(window.WaitingPageCreateButton);
+            window.Newmeetinginfo.Text = title;
+            Click(window.Newmeetingbutton);
+        }
+
         public static void Click(Button button)
         {
             button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -54,6 +76,37 @@ namespace RenbeDor.Tests
             box.Focus();
             TopLevel.GetTopLevel(box).KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
             Dispatcher.UIThread.RunJobs();
+        }
+
+        [DllImport("libc")] static extern int dup(int fd);
+        [DllImport("libc")] static extern int dup2(int fd, int fd2);
+        [DllImport("libc")] static extern int close(int fd);
+
+        // What the programs started by the action print on the standard output they inherit, once it holds the text.
+        public static string Printed(Action action, string text)
+        {
+            string file = Path.GetTempFileName();
+            int stdout = dup(1);
+            using (var output = File.OpenWrite(file))
+            {
+                dup2((int)output.SafeFileHandle.DangerousGetHandle(), 1);
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    dup2(stdout, 1);
+                    close(stdout);
+                }
+            }
+            string printed = "";
+            for (int i = 0; i < 100 && !printed.Contains(text); i++)
+            {
+                Thread.Sleep(100);
+                printed = File.ReadAllText(file);
+            }
+            return printed;
         }
 
         // The messages shown in message boxes since the window was started, oldest first.
