@@ -392,7 +392,7 @@ namespace MacLauncher
                                             }
                                         }
                                     }
-                                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                                     {
                                         ProcessStartInfo startInfo = new ProcessStartInfo(gameExe)
                                         {
@@ -515,7 +515,7 @@ namespace MacLauncher
                                                 }
                                             }
                                         }
-                                        else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                                        else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                                         {
                                             ProcessStartInfo startInfo = new ProcessStartInfo(gameExe)
                                             {
@@ -838,9 +838,9 @@ namespace MacLauncher
 
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                var userfolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+                var userfolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
                 if (!Directory.Exists(userfolder + "/.local"))
                 {
@@ -869,7 +869,7 @@ namespace MacLauncher
                 gameZip = Path.Combine(gamePath, "Pelmevia.zip");
                 gameExe = Path.Combine(gamePath, "Pelmevia", "pelmevia.exe");
             }
-            else if(RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            else if(RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 appdataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 gamePath = Path.Combine(appdataPath, UriScheme);
@@ -1466,7 +1466,7 @@ namespace MacLauncher
                             InstallGameFiles(true, onlineVersion);
                         }
                     }
-                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                     {
                         Version onlineVersion = new Version(webClient.DownloadString("https://pdate.pelmevia.example/mac/Version.txt"));
 
@@ -1521,7 +1521,7 @@ namespace MacLauncher
                     {
                         _onlineVersion = new Version(webClient.DownloadString("https://pdate.pelmevia.example/Version.txt"));
                     }
-                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                    else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                     {
                         _onlineVersion = new Version(webClient.DownloadString("https://pdate.pelmevia.example/mac/Version.txt"));
                     }
@@ -1542,7 +1542,7 @@ namespace MacLauncher
                 {
                     webClient.DownloadFileAsync(new Uri("https://pdate.pelmevia.example/Pelmevia.zip"), gameZip, _onlineVersion);
                 }
-                else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
                     webClient.DownloadFileAsync(new Uri("https://pdate.pelmevia.example/mac/Pelmevia.zip"), gameZip, _onlineVersion);
                 }

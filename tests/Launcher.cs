@@ -28,7 +28,6 @@ namespace RenbeDor.Tests
         {
             string home = Directory.CreateTempSubdirectory("launcher-home").FullName;
             Directory.CreateDirectory(Path.Combine(home, ".config"));
-            Directory.CreateDirectory(Path.Combine(home, ".local", "share"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
@@ -48,6 +47,9 @@ namespace RenbeDor.Tests
             return window;
         }
 
+        public static string GamePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "pelmevia");
+
+        // Logs in and waits until a download of the game files that the log-in started has ended.
         public static MainWindow LogIn(string email, string password, bool remember = false, params string[] args)
         {
             var window = Start(args);
@@ -55,6 +57,11 @@ namespace RenbeDor.Tests
             window.Passwordlogininfo.Text = password;
             window.RememberCheck.IsChecked = remember;
             Click(window.Loginbutton);
+            for (int i = 0; i < 200 && window.Downloadbar.IsVisible; i++)
+            {
+                Thread.Sleep(50);
+                Dispatcher.UIThread.RunJobs();
+            }
             return window;
         }
 
