@@ -332,6 +332,7 @@ namespace MacLauncher
                                     };
 
                                     MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    break;
                                 }
                             else if (newmeetingstartclicked == false)
                                 {
@@ -347,6 +348,7 @@ namespace MacLauncher
                                     };
 
                                     MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    break;
                                 }
 
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
@@ -365,9 +367,8 @@ namespace MacLauncher
                                         };
 
                                         MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                        break;
                                     }
-
-                                    break;
                                 }
 
                                 try
@@ -464,6 +465,7 @@ namespace MacLauncher
                                     };
 
                                     MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    break;
                                 }
                             else if (Joinmeetinginfo.Text.Length < 73)
                                 {
@@ -1094,10 +1096,10 @@ namespace MacLauncher
                         Status = ButtonClicks.submit;
                         break;
                     case "Newmeetinginfo":
-                        Status = ButtonClicks.newmeeting;
+                        Status = ButtonClicks.newmeetingstart;
                         break;
                     case "Joinmeetinginfo":
-                        Status = ButtonClicks.joinmeeting;
+                        Status = ButtonClicks.joinmeetingstart;
                         break;
 
                 }
@@ -1658,6 +1660,7 @@ namespace MacLauncher
             Downloadpercent.IsVisible = false;
             WaitingPageCreateButton.IsEnabled = true;
             WaitingPageJoinButton.IsEnabled = true;
+            WaitingPageCreateButton.IsVisible = true;
 
             try
             {

@@ -31,7 +31,7 @@ namespace RenbeDor.Tests
             Assert.Equal(serverVersion, window.version.Content);
             Assert.False(window.Downloadbar.IsVisible || window.Downloadpercent.IsVisible);
             Assert.Equal("%100", window.Downloadpercent.Content);
-            Assert.True(window.WaitingPageJoinButton.IsEnabled && window.WaitingPageCreateButton.IsEnabled);
+            Assert.True(window.WaitingPageJoinButton.IsEnabled && window.WaitingPageCreateButton.IsEnabled && window.WaitingPageCreateButton.IsVisible);
 
             File.WriteAllText(versionFile, "0.0.1");
             File.Delete(game);

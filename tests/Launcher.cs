@@ -89,8 +89,9 @@ namespace RenbeDor.Tests
         [DllImport("libc")] static extern int dup2(int fd, int fd2);
         [DllImport("libc")] static extern int close(int fd);
 
-        // What the programs started by the action print on the standard output they inherit, once it holds the text.
-        public static string Printed(Action action, string text)
+        // What the programs started by the action print on the standard output they inherit, once it holds
+        // the text, or after a second where no text is awaited.
+        public static string Printed(Action action, string text = null)
         {
             string file = Path.GetTempFileName();
             int stdout = dup(1);
@@ -108,7 +109,7 @@ namespace RenbeDor.Tests
                 }
             }
             string printed = "";
-            for (int i = 0; i < 100 && !printed.Contains(text); i++)
+            for (int i = 0; i < (text == null ? 10 : 100) && !printed.Contains(text ?? "\0"); i++)
             {
                 Thread.Sleep(100);
                 printed = File.ReadAllText(file);
