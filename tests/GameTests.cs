@@ -2,7 +2,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input.Platform;
 using Xunit;
 using static RenbeDor.Tests.Launcher;
 
@@ -47,8 +46,7 @@ namespace RenbeDor.Tests
         {
             var window = LogIn("deniz@free.example", "freepass1");
             CreateMeeting(window, "Weekly");
-            Click(window.CopyLinkbutton);
-            string link = await window.Clipboard.TryGetTextAsync();
+            string link = await CopiedLink(window);
 
             string printed = Printed(() => Click(window.StartMeetingButton), "password:");
             Assert.Equal($"Pelmevia started with 4 arguments\nmeeting link: {link}\nlanguage: eng-US\nuser: deniz@free.example\npassword: freepass1\n", printed);
@@ -59,8 +57,7 @@ namespace RenbeDor.Tests
         {
             var window = LogIn("ece@premium.example", "premiumpass1");
             CreateMeeting(window, "Board");
-            Click(window.CopyLinkbutton);
-            string link = await window.Clipboard.TryGetTextAsync();
+            string link = await CopiedLink(window);
 
             window = LogIn("deniz@free.example", "freepass1");
             Click(window.LanguageTR);

@@ -5,10 +5,12 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using MacLauncher;
@@ -72,6 +74,12 @@ namespace RenbeDor.Tests
             Click(window.Newmeetingbutton);
         }
 
+        public static async Task<string> CopiedLink(MainWindow window)
+        {
+            Click(window.CopyLinkbutton);
+            return await window.Clipboard.TryGetTextAsync();
+        }
+
         public static void Click(Button button)
         {
             button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -90,8 +98,8 @@ namespace RenbeDor.Tests
         [DllImport("libc")] static extern int close(int fd);
 
         // What the programs started by the action print on the standard output they inherit, once it holds
-        // the text, or after a second where no text is awaited.
-        public static string Printed(Action action, string text = null)
+        // the text or the seconds have passed.
+        public static string Printed(Action action, string text, int seconds = 10)
         {
             string file = Path.GetTempFileName();
             int stdout = dup(1);
@@ -108,8 +116,9 @@ namespace RenbeDor.Tests
                     close(stdout);
                 }
             }
-            string printed = "";
-            for (int i = 0; i < (text == null ? 10 : 100) && !printed.Contains(text ?? "\0"); i++)
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            string printed = File.ReadAllText(file);
+            while (!printed.Contains(text) && DateTime.Now < until)
             {
                 Thread.Sleep(100);
                 printed = File.ReadAllText(file);

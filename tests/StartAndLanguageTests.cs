@@ -11,9 +11,12 @@ namespace RenbeDor.Tests
         [AvaloniaFact]
         public void Start_opens_the_login_page_in_English_with_the_remembered_settings()
         {
+            Start();
             Settings.Default.email = "ann@example.com";
             Settings.Default.password = "password1";
             Settings.Default.check = true;
+            Settings.Default.Save();
+            Settings.Default.Reload();
 
             var window = Start();
 
