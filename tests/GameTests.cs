@@ -55,14 +55,11 @@ namespace RenbeDor.Tests
         [AvaloniaFact]
         public async Task Join_meeting_starts_the_game_with_the_joined_link()
         {
-            var window = LogIn("ece@premium.example", "premiumpass1");
-            CreateMeeting(window, "Board");
-            string link = await CopiedLink(window);
+            string link = await MeetingLink("Board");
 
-            window = LogIn("deniz@free.example", "freepass1");
+            var window = LogIn("deniz@free.example", "freepass1");
             Click(window.LanguageTR);
-            Click(window.WaitingPageJoinButton);
-            window.Joinmeetinginfo.Text = link;
+            OpenJoinPage(window, link);
             string printed = Printed(() => Click(window.JoinMeetingButton), "password:");
             Assert.Equal($"Pelmevia started with 4 arguments\nmeeting link: {link}\nlanguage: tr-TR\nuser: deniz@free.example\npassword: freepass1\n", printed);
         }

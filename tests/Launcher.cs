@@ -74,6 +74,20 @@ namespace RenbeDor.Tests
             Click(window.Newmeetingbutton);
         }
 
+        // The link of a new meeting that the premium seed user creates in a window of its own.
+        public static async Task<string> MeetingLink(string title)
+        {
+            var window = LogIn("ece@premium.example", "premiumpass1");
+            CreateMeeting(window, title);
+            return await CopiedLink(window);
+        }
+
+        public static void OpenJoinPage(MainWindow window, string link)
+        {
+            Click(window.WaitingPageJoinButton);
+            window.Joinmeetinginfo.Text = link;
+        }
+
         public static async Task<string> CopiedLink(MainWindow window)
         {
             Click(window.CopyLinkbutton);
