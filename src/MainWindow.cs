@@ -27,6 +27,7 @@ using MsBox.Avalonia.Dto;
 using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform;
+using Avalonia.Threading;
 using Avalonia.Styling;
 using Button = Avalonia.Controls.Button;
 using Image = Avalonia.Controls.Image;
@@ -388,8 +389,7 @@ namespace MacLauncher
                                             {
                                                 Process.Start(startInfo);
                                                 StartMeetingButton.IsEnabled = false;
-                                                Thread.Sleep(10000);
-                                                StartMeetingButton.IsEnabled = true;
+                                                DispatcherTimer.RunOnce(() => StartMeetingButton.IsEnabled = true, TimeSpan.FromMilliseconds(10000));
                                             }
                                         }
                                     }
@@ -406,8 +406,7 @@ namespace MacLauncher
                                         {
                                             Process.Start(OpenStartInfo());
                                             StartMeetingButton.IsEnabled = false;
-                                            Thread.Sleep(10000);
-                                            StartMeetingButton.IsEnabled = true;
+                                            DispatcherTimer.RunOnce(() => StartMeetingButton.IsEnabled = true, TimeSpan.FromMilliseconds(10000));
                                         }
                                     }
                                 }
@@ -512,8 +511,7 @@ namespace MacLauncher
                                                 {
                                                     Process.Start(startInfo);
                                                     JoinMeetingButton.IsEnabled = false;
-                                                    Thread.Sleep(10000);
-                                                    JoinMeetingButton.IsEnabled = true;
+                                                    DispatcherTimer.RunOnce(() => JoinMeetingButton.IsEnabled = true, TimeSpan.FromMilliseconds(10000));
                                                 }
                                             }
                                         }
@@ -530,8 +528,7 @@ namespace MacLauncher
                                             {
                                                 Process.Start(OpenStartInfo());
                                                 JoinMeetingButton.IsEnabled = false;
-                                                Thread.Sleep(10000);
-                                                JoinMeetingButton.IsEnabled = true;
+                                                DispatcherTimer.RunOnce(() => JoinMeetingButton.IsEnabled = true, TimeSpan.FromMilliseconds(10000));
                                             }
                                         }
                                     }
@@ -1709,7 +1706,6 @@ namespace MacLauncher
                     meetinglink = pelmeviaLinkPreferal + "/" + model.data.meeting.id + "?pwd=" + model.data.meeting.password;
                     meetingid = model.data.meeting.id;
                 }
-            }
         }
 
         public class NewmUser

@@ -49,6 +49,7 @@ namespace RenbeDor.Tests
             string link = await CopiedLink(window);
 
             string printed = Printed(() => Click(window.StartMeetingButton), "password:");
+            Assert.False(window.StartMeetingButton.IsEnabled);
             Assert.Equal($"Pelmevia started with 4 arguments\nmeeting link: {link}\nlanguage: eng-US\nuser: deniz@free.example\npassword: freepass1\n", printed);
         }
 
@@ -61,6 +62,7 @@ namespace RenbeDor.Tests
             Click(window.LanguageTR);
             OpenJoinPage(window, link);
             string printed = Printed(() => Click(window.JoinMeetingButton), "password:");
+            Assert.False(window.JoinMeetingButton.IsEnabled);
             Assert.Equal($"Pelmevia started with 4 arguments\nmeeting link: {link}\nlanguage: tr-TR\nuser: deniz@free.example\npassword: freepass1\n", printed);
         }
     }
