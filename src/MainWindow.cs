@@ -298,8 +298,12 @@ namespace MacLauncher
                                 }
                                 else
                                 {
-                                    newmeetingstartclicked = true;
                                     CreateNewMeetingRequest(Newmeetinginfo.Text);
+                                    if (meetinglink == null || meetinglink == "")
+                                    {
+                                        break;
+                                    }
+                                    newmeetingstartclicked = true;
                                     string filess = meetinglink.Remove(0, 23);
                                     meetingid = filess.Substring(0, 37);
                                     launchParameter = meetinglink;
@@ -1697,15 +1701,31 @@ namespace MacLauncher
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
                 streamWriter.Write(jsonnn);
 
-            using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
+            try
             {
-                var res = streamReader.ReadToEnd();
-                var model = JsonSerializer.Deserialize<NewmRoot>(res);
-                if (model.status == "success")
+                using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
                 {
-                    meetinglink = pelmeviaLinkPreferal + "/" + model.data.meeting.id + "?pwd=" + model.data.meeting.password;
-                    meetingid = model.data.meeting.id;
+                    var res = streamReader.ReadToEnd();
+                    var model = JsonSerializer.Deserialize<NewmRoot>(res);
+                    if (model.status == "success")
+                    {
+                        meetinglink = pelmeviaLinkPreferal + "/" + model.data.meeting.id + "?pwd=" + model.data.meeting.password;
+                        meetingid = model.data.meeting.id;
+                    }
                 }
+            }
+            catch
+            {
+                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                {
+                    CanResize = false,
+                    ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorCantCreateMeeting"),
+                    ShowInCenter = true,
+                    WindowStartupLocation = WindowStartupLocation.CenterScreen,
+                    ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
+                };
+                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+            }
         }
 
         public class NewmUser
