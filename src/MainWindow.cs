@@ -60,7 +60,7 @@ namespace MacLauncher
                             {
                                 if (Usernamelogininfo.Text == null || Usernamelogininfo.Text == "" || Passwordlogininfo.Text == null || Passwordlogininfo.Text == "")
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorFillBoxes"),
@@ -71,7 +71,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -115,7 +115,7 @@ namespace MacLauncher
 
                             if (Usernameregisterinfo.Text == null || Usernameregisterinfo.Text == "" || Emailregisterinfo.Text == null || Emailregisterinfo.Text == "" || Passwordregisterinfo.Text == null || Passwordregisterinfo.Text == "" || Passwordagainregisterinfo.Text == null || Passwordagainregisterinfo.Text == "")
                             {
-                                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
                                     CanResize = false,
                                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorFillBoxes"),
@@ -126,11 +126,11 @@ namespace MacLauncher
                                     MinWidth = 300
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
                             else if ((Passwordregisterinfo.Text).Length < 8 || (Passwordregisterinfo.Text).Length > 32)
                             {
-                                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
                                     CanResize = false,
                                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorWeakPassword"),
@@ -139,11 +139,11 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
                             else if (Passwordregisterinfo.Text != Passwordagainregisterinfo.Text)
                             {
-                                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
                                     CanResize = false,
                                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorPasswordMatch"),
@@ -152,11 +152,11 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
                             else if (IsValidEmail(Emailregisterinfo.Text) == false)
                             {
-                                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
                                     CanResize = false,
                                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmailnotValid"),
@@ -165,7 +165,7 @@ namespace MacLauncher
                                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                 };
 
-                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
                             else
                             {
@@ -283,7 +283,7 @@ namespace MacLauncher
                             {
                                 if (Newmeetinginfo.Text == null || Newmeetinginfo.Text == "")
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmptyMeetingName"),
@@ -294,7 +294,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -325,7 +325,7 @@ namespace MacLauncher
                             {
                                 if (Newmeetinginfo.Text == null || Newmeetinginfo.Text == "")
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmptyMeetingName"),
@@ -336,12 +336,12 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     break;
                                 }
                             else if (newmeetingstartclicked == false)
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorMeetingLink"),
@@ -352,7 +352,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     break;
                                 }
 
@@ -360,7 +360,7 @@ namespace MacLauncher
                                 {
                                     if (Process.GetProcessesByName("Pelmevia").Length > 0)
                                     {
-                                        MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                        MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                         {
                                             CanResize = false,
                                             ContentMessage = _languageThemeLoader?.GetResource<string>("AlreadyRunning"),
@@ -371,7 +371,7 @@ namespace MacLauncher
                                             MinWidth = 300
                                         };
 
-                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                        MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                         break;
                                     }
                                 }
@@ -416,7 +416,7 @@ namespace MacLauncher
                                 }
                                 catch
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorFileLocation"),
@@ -427,7 +427,7 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                 }
 
                             }
@@ -456,7 +456,7 @@ namespace MacLauncher
                             {
                                 if (Joinmeetinginfo.Text == null || Joinmeetinginfo.Text == "")
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmptyJoinLink"),
@@ -467,12 +467,12 @@ namespace MacLauncher
                                         MinWidth = 300
                                     };
 
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     break;
                                 }
                             else if (Joinmeetinginfo.Text.Length < 73)
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorFormat"),
@@ -480,7 +480,7 @@ namespace MacLauncher
                                         WindowStartupLocation = WindowStartupLocation.CenterScreen,
                                         ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                                     };
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     break;
                                 }
 
@@ -538,7 +538,7 @@ namespace MacLauncher
                                     }
                                     catch
                                     {
-                                        MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                        MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                         {
                                             CanResize = false,
                                             ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorFileLocation"),
@@ -549,7 +549,7 @@ namespace MacLauncher
                                             MinWidth = 300
                                         };
 
-                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                        MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     }
 
                             }   
@@ -613,7 +613,7 @@ namespace MacLauncher
                             {
                                 if (meetinglink == null || meetinglink == "")
                                 {
-                                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                     {
                                         CanResize = false,
                                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmptyMeetingName"),
@@ -623,7 +623,7 @@ namespace MacLauncher
                                         SizeToContent = SizeToContent.WidthAndHeight,
                                         MinWidth = 300
                                     };
-                                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                 }
                                 else
                                 {
@@ -649,7 +649,7 @@ namespace MacLauncher
                                     }
                                     catch (Exception ex)
                                     {
-                                        MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                        MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                         {
                                             CanResize = false,
                                             ContentMessage = ex.ToString(),
@@ -659,7 +659,7 @@ namespace MacLauncher
                                             SizeToContent = SizeToContent.WidthAndHeight,
                                             MinWidth = 300
                                         };
-                                        MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                        MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                                     }
 
                                 }
@@ -688,7 +688,7 @@ namespace MacLauncher
                         {
                             if (meetinglink == null || meetinglink == "")
                             {
-                                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
                                     CanResize = false,
                                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorEmptyMeetingName"),
@@ -698,7 +698,7 @@ namespace MacLauncher
                                     SizeToContent = SizeToContent.WidthAndHeight,
                                     MinWidth = 300
                                 };
-                                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
                             else
                             {
@@ -1212,7 +1212,7 @@ namespace MacLauncher
             }
             catch
             {
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorLoginInfo"),
@@ -1220,7 +1220,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
 
         }
@@ -1426,7 +1426,7 @@ namespace MacLauncher
             }
             catch
             {
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("EmailAlreadyExistingAccount"),
@@ -1436,7 +1436,7 @@ namespace MacLauncher
                     SizeToContent = SizeToContent.WidthAndHeight,
                     MinWidth = 300
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
 
         }
@@ -1481,7 +1481,7 @@ namespace MacLauncher
                 }
                 catch (Exception ex)
                 {
-                    MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                    MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                     {
                         CanResize = false,
                         ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorCantGetGameFiles") + $" {ex}",
@@ -1489,7 +1489,7 @@ namespace MacLauncher
                         WindowStartupLocation = WindowStartupLocation.CenterScreen,
                         ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                     };
-                    MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                    MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                 }
 
             }
@@ -1552,7 +1552,7 @@ namespace MacLauncher
             }
             catch (Exception ex)
             {
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorCantInstallGameFiles") + $" {ex}",
@@ -1560,7 +1560,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
         }
 
@@ -1674,7 +1674,7 @@ namespace MacLauncher
             }
             catch (Exception ex)
             {
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorCantDownloadGameFiles") + $" {ex}",
@@ -1682,7 +1682,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
         }
 
@@ -1716,7 +1716,7 @@ namespace MacLauncher
             }
             catch
             {
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorCantCreateMeeting"),
@@ -1724,7 +1724,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
         }
 
@@ -1793,7 +1793,7 @@ namespace MacLauncher
             {
                 meetingid_invalid = true;
 
-                MessageBoxStandardParams parameterszeroHub = new MessageBoxStandardParams
+                MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                 {
                     CanResize = false,
                     ContentMessage = _languageThemeLoader?.GetResource<string>("ErrorInvalidMeetingLink"),
@@ -1801,7 +1801,7 @@ namespace MacLauncher
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ContentTitle = _languageThemeLoader?.GetResource<string>("Error"),
                 };
-                MessageBoxManager.GetMessageBoxStandard(parameterszeroHub).ShowWindowAsync();
+                MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
             }
 
         }
