@@ -1168,8 +1168,8 @@ namespace MacLauncher
         {
             try
             {
-                var addressiz = new System.Net.Mail.MailAddress(email);
-                return addressiz.Address == email;
+                var address = new System.Net.Mail.MailAddress(email);
+                return address.Address == email;
             }
             catch
             {
@@ -1183,10 +1183,10 @@ namespace MacLauncher
             request.ContentType = "application/json";
             request.Accept = "application/json";
             request.Method = "POST";
-            var jsonnn = JsonSerializer.Serialize(new { email = email, password = password });
+            var json = JsonSerializer.Serialize(new { email = email, password = password });
 
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
-                streamWriter.Write(jsonnn);
+                streamWriter.Write(json);
             try
             {
                 var response = (HttpWebResponse)request.GetResponse();
@@ -1229,7 +1229,7 @@ namespace MacLauncher
         {
             public string status { get; set; } = string.Empty;
             public string access_token { get; set; } = string.Empty;
-            public string refressh_token { get; set; } = string.Empty;
+            public string refresh_token { get; set; } = string.Empty;
         }
 
 
@@ -1404,10 +1404,10 @@ namespace MacLauncher
             request.ContentType = "application/json";
             request.Accept = "application/json";
             request.Method = "POST";
-            var jsonnn = JsonSerializer.Serialize(new { email = email, password = password, name = name, passwordConfirm = passwordconfirm, lang = LocalizationInfo });
+            var json = JsonSerializer.Serialize(new { email = email, password = password, name = name, passwordConfirm = passwordconfirm, lang = LocalizationInfo });
 
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
-                streamWriter.Write(jsonnn);
+                streamWriter.Write(json);
             try
             {
                 var response = (HttpWebResponse)request.GetResponse();
@@ -1640,8 +1640,8 @@ namespace MacLauncher
                     key.SetValue("", "URL:" + FriendlyName);
                     key.SetValue("URL Protocol", "");
 
-                    using (RegistryKey defautIcon = key.CreateSubKey("DefaultIcon"))
-                        defautIcon.SetValue("", launcherExe + ",1");
+                    using (RegistryKey defaultIcon = key.CreateSubKey("DefaultIcon"))
+                        defaultIcon.SetValue("", launcherExe + ",1");
 
                     using (RegistryKey shellKey = key.CreateSubKey(@"shell\open\command"))
                     {
@@ -1696,10 +1696,10 @@ namespace MacLauncher
             var authorization = "Bearer " + access_token;
             ((System.Collections.Specialized.NameValueCollection)request.Headers)["Authorization"] = authorization;
 
-            var jsonnn = JsonSerializer.Serialize(new { title = title, password = "password", presentation = "pdf.pdf" });
+            var json = JsonSerializer.Serialize(new { title = title, password = "password", presentation = "pdf.pdf" });
 
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
-                streamWriter.Write(jsonnn);
+                streamWriter.Write(json);
 
             try
             {
