@@ -304,8 +304,7 @@ namespace MacLauncher
                                         break;
                                     }
                                     newmeetingstartclicked = true;
-                                    string filess = meetinglink.Remove(0, 23);
-                                    meetingid = filess.Substring(0, 37);
+                                    meetingid = meetinglink.Remove(0, pelmeviaLinkPrefix.Length).Substring(0, 37);
                                     launchParameter = meetinglink;
 
                                     MeetingRequest(meetingid);
@@ -484,15 +483,14 @@ namespace MacLauncher
                                     break;
                                 }
 
-                                if (Joinmeetinginfo.Text.StartsWith(filesLinkPreferal))
+                                if (Joinmeetinginfo.Text.StartsWith(filesLinkPrefix))
                                     {
                                         
-                                        Joinmeetinginfo.Text = Joinmeetinginfo.Text.Remove(0, filesLinkPreferal.Length - 1);
-                                        Joinmeetinginfo.Text = pelmeviaLinkPreferal + Joinmeetinginfo.Text;
+                                        Joinmeetinginfo.Text = Joinmeetinginfo.Text.Remove(0, filesLinkPrefix.Length - 1);
+                                        Joinmeetinginfo.Text = pelmeviaLinkPrefix + Joinmeetinginfo.Text;
                                     }
 
-                                    string filesd = Joinmeetinginfo.Text.Remove(0, 23);
-                                    meetingid = filesd.Substring(0, 37);
+                                    meetingid = Joinmeetinginfo.Text.Remove(0, pelmeviaLinkPrefix.Length).Substring(0, 37);
                                     launchParameter = Joinmeetinginfo.Text;
 
                                     MeetingRequest(meetingid);
@@ -629,17 +627,15 @@ namespace MacLauncher
                                 {
                                     try
                                     {
-                                        string meetingIDL = meetingid;
-
                                         string mailbody = "";
 
                                         if (language == "English")
                                         {
-                                            mailbody = "Join PelmeVia Meeting: " + pelmeviaLinkPreferal + meetingIDL + "%3Fpwd=password";
+                                            mailbody = "Join PelmeVia Meeting: " + pelmeviaLinkPrefix + meetingid + "%3Fpwd=password";
                                         }
                                         else if (language == "Turkish")
                                         {
-                                            mailbody = "PelmeVia toplantısına katılın: " + pelmeviaLinkPreferal + meetingIDL + "%3Fpwd=password";
+                                            mailbody = "PelmeVia toplantısına katılın: " + pelmeviaLinkPrefix + meetingid + "%3Fpwd=password";
                                         }
 
                                         Process.Start(new ProcessStartInfo("mailto:?body=" + mailbody + "&subject=" + MeetingTitleM.Text)
@@ -723,8 +719,8 @@ namespace MacLauncher
 
         string UserDomain = " ";
 
-        string filesLinkPreferal = "https://files.pelmevia.example/";
-        string pelmeviaLinkPreferal = "pelmevia://pelmevia:com";
+        string filesLinkPrefix = "https://files.pelmevia.example/";
+        string pelmeviaLinkPrefix = "pelmevia://pelmevia:com";
 
         string ApiAddress = "https://api.pelmevia.example";
         string LoginRoot = "/api/auth/login";
@@ -1709,7 +1705,7 @@ namespace MacLauncher
                     var model = JsonSerializer.Deserialize<NewmRoot>(res);
                     if (model.status == "success")
                     {
-                        meetinglink = pelmeviaLinkPreferal + "/" + model.data.meeting.id + "?pwd=" + model.data.meeting.password;
+                        meetinglink = pelmeviaLinkPrefix + "/" + model.data.meeting.id + "?pwd=" + model.data.meeting.password;
                         meetingid = model.data.meeting.id;
                     }
                 }
