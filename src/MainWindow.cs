@@ -723,11 +723,11 @@ namespace MacLauncher
         string pelmeviaLinkPrefix = "pelmevia://pelmevia:com";
 
         string ApiAddress = "https://api.pelmevia.example";
-        string LoginRoot = "/api/auth/login";
-        string RegisterRootad = "/api/auth/register";
-        string MeRoot = "/api/users/me";
-        string MeetingRoot = "/api/meetings";
-        string CompanyRoot = "/api/companies/membership/";
+        string LoginRoute = "/api/auth/login";
+        string RegisterRoute = "/api/auth/register";
+        string MeRoute = "/api/users/me";
+        string MeetingRoute = "/api/meetings";
+        string CompanyRoute = "/api/companies/membership/";
         string access_token = " ";
         string UserName = " ";
         string UserEmail = " ";
@@ -1175,7 +1175,7 @@ namespace MacLauncher
 
         void LoginRequest(string email, string password)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + LoginRoot);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + LoginRoute);
             request.ContentType = "application/json";
             request.Accept = "application/json";
             request.Method = "POST";
@@ -1267,7 +1267,7 @@ namespace MacLauncher
 
         public void MeRequest()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeRoot);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeRoute);
 
             request.Accept = "application/json";
             request.Method = "GET";
@@ -1323,7 +1323,7 @@ namespace MacLauncher
 
         public void CompanyRequest(string domain)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + CompanyRoot + domain);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + CompanyRoute + domain);
 
             request.Accept = "application/json";
             request.Method = "GET";
@@ -1396,7 +1396,7 @@ namespace MacLauncher
 
         public void RegisterRequest(string name, string email, string password, string passwordconfirm, string LocalizationInfo)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + RegisterRootad);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + RegisterRoute);
             request.ContentType = "application/json";
             request.Accept = "application/json";
             request.Method = "POST";
@@ -1684,7 +1684,7 @@ namespace MacLauncher
 
         public void CreateNewMeetingRequest(string title)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeetingRoot);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeetingRoute);
             request.ContentType = "application/json";
             request.Accept = "application/json";
             request.Method = "POST";
@@ -1763,7 +1763,7 @@ namespace MacLauncher
 
         public void MeetingRequest(string meetingid)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeetingRoot + meetingid);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiAddress + MeetingRoute + meetingid);
            
             request.Accept = "application/json";
             request.Method = "GET";
