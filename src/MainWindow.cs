@@ -258,7 +258,7 @@ namespace MacLauncher
                             PelmeviaGameLauncher.Properties.Settings.Default.check = false;
                             PelmeviaGameLauncher.Properties.Settings.Default.Save();
                             Info.Text = "";
-                            MeetinTitle("");
+                            ShowMeetingTitle("");
                         }
                         break;
                     case ButtonClicks.newmeeting:
@@ -586,7 +586,7 @@ namespace MacLauncher
                             }
                             
                             OnSelectedLanguageChanged(language);
-                            MeetinTitle(MeetingTitle);
+                            ShowMeetingTitle(MeetingTitle);
 
                             if (UserCompanyMembership == "premium")
                             {
@@ -1779,7 +1779,7 @@ namespace MacLauncher
                     if (model.data.meeting.title != null)
                     {
                         MeetingTitle = model.data.meeting.title;
-                        MeetinTitle(MeetingTitle);
+                        ShowMeetingTitle(MeetingTitle);
                     }
                 }
 
@@ -1802,7 +1802,7 @@ namespace MacLauncher
 
         }
 
-        void MeetinTitle(string meetingTitle)
+        void ShowMeetingTitle(string meetingTitle)
         {
             if (MeetingTitle != null && MeetingTitle != "")
             {
