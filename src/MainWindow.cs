@@ -128,7 +128,7 @@ namespace MacLauncher
 
                                 MessageBoxManager.GetMessageBoxStandard(messageBoxParams).ShowWindowAsync();
                             }
-                            else if ((Passwordregisterinfo.Text).Length < 8 || (Passwordregisterinfo.Text).Length > 32)
+                            else if (Passwordregisterinfo.Text.Length < 8 || Passwordregisterinfo.Text.Length > 32)
                             {
                                 MessageBoxStandardParams messageBoxParams = new MessageBoxStandardParams
                                 {
@@ -1185,7 +1185,7 @@ namespace MacLauncher
                 streamWriter.Write(json);
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                var response = request.GetResponse();
 
                 using (var streamReader = new StreamReader(response.GetResponseStream()))
                 {
@@ -1272,9 +1272,7 @@ namespace MacLauncher
             request.Accept = "application/json";
             request.Method = "GET";
 
-            var authorization = "Bearer " + access_token;
-            ((System.Collections.Specialized.NameValueCollection)request.Headers)["Authorization"] =
-                authorization;
+            request.Headers["Authorization"] = "Bearer " + access_token;
 
             using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
             {
@@ -1328,9 +1326,7 @@ namespace MacLauncher
             request.Accept = "application/json";
             request.Method = "GET";
 
-            var authorization = "Bearer " + access_token;
-            ((System.Collections.Specialized.NameValueCollection)request.Headers)["Authorization"] =
-                authorization;
+            request.Headers["Authorization"] = "Bearer " + access_token;
 
             try
             {
@@ -1406,7 +1402,7 @@ namespace MacLauncher
                 streamWriter.Write(json);
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                var response = request.GetResponse();
 
                 using (var streamReader = new StreamReader(response.GetResponseStream()))
                 {
@@ -1689,8 +1685,7 @@ namespace MacLauncher
             request.Accept = "application/json";
             request.Method = "POST";
 
-            var authorization = "Bearer " + access_token;
-            ((System.Collections.Specialized.NameValueCollection)request.Headers)["Authorization"] = authorization;
+            request.Headers["Authorization"] = "Bearer " + access_token;
 
             var json = JsonSerializer.Serialize(new { title = title, password = "password", presentation = "pdf.pdf" });
 
@@ -1768,8 +1763,7 @@ namespace MacLauncher
             request.Accept = "application/json";
             request.Method = "GET";
 
-            var authorization = "Bearer " + access_token;
-            ((System.Collections.Specialized.NameValueCollection)request.Headers)["Authorization"] = authorization;
+            request.Headers["Authorization"] = "Bearer " + access_token;
             try
             {
                 using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
