@@ -707,7 +707,6 @@ namespace MacLauncher
                 }
             }
         }
-        int downloadbar;
 
         string usernameLogin = " ";
         string passwordLogin = " ";
@@ -1527,8 +1526,7 @@ namespace MacLauncher
                     Downloadbar.IsVisible = true;
                     Downloadpercent.IsVisible = true;
                     Downloadbar.Value = e.ProgressPercentage;
-                    downloadbar = (int)Downloadbar.Value;
-                    Downloadpercent.Content = "%" + downloadbar.ToString();
+                    Downloadpercent.Content = "%" + e.ProgressPercentage;
                 };
 
                 webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadGameCompletedCallback);
